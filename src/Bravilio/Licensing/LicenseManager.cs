@@ -127,10 +127,10 @@ namespace Bravilio.Licensing
 
                 Interop.SECSERVEROBJECTLib.ICSSCommute commute = (Interop.SECSERVEROBJECTLib.ICSSCommute)server;
 
-                string flagError;
+                string forceServers;
                 // The configured servers arrive as one comma-separated string. If it is null or
                 // empty, there is nothing to try.
-                var serverlist = commute.GetConfiguredServerList(out flagError);
+                var serverlist = commute.GetConfiguredServerList(out forceServers);
 
                 if (string.IsNullOrEmpty(serverlist))
                 {
@@ -192,7 +192,7 @@ namespace Bravilio.Licensing
 
 
                                     string feature = licenseName;
-                                    var count = "";
+                                    var licenseSystem = "";
                                     var usageInfo = "SLM - Belnelia";
                                     var pool = item;
                                     var comment = "Bravilio.Licensing check OUT";
@@ -289,7 +289,7 @@ namespace Bravilio.Licensing
 
                                         // Check out from bucket
 
-                                        var retVallsbucket = SLMAPICALLS.LSRequest(count, usageInfo, "SLM_Pool", pool,
+                                        var retVallsbucket = SLMAPICALLS.LSRequest(licenseSystem, usageInfo, "SLM_Pool", pool,
                                             ref tokencheckout, comment, ref _lschallenge, ref licenseHandle);
                                         if (retVallsbucket != 0)
                                         {
@@ -318,17 +318,17 @@ namespace Bravilio.Licensing
                                         // so the Timer below is the only thing renewing it.
                                         SLMAPICALLS.VLSdisableAutoTimer(licenseHandle, 0);
 
-                                        var objLsTimerOverrides = new Updater(licenseHandle, tokencheckout,
+                                        var bucketUpdater = new Updater(licenseHandle, tokencheckout,
                                             _lschallenge);
-                                        TimerCallback licenseTimerDelegate =
-                                            new TimerCallback(objLsTimerOverrides.CallUpdate);
-                                        var licenseTimer = new Timer(licenseTimerDelegate, licenseHandle.ToString(),
+                                        TimerCallback bucketTimerCallback =
+                                            new TimerCallback(bucketUpdater.CallUpdate);
+                                        var bucketTimer = new Timer(bucketTimerCallback, licenseHandle.ToString(),
                                             belMilleconds, belMilleconds);
-                                        _licenseUpdateTimer.Add(licenseHandle, licenseTimer);
+                                        _licenseUpdateTimer.Add(licenseHandle, bucketTimer);
                                     }
 
 
-                                    var _UnitsToRequest = unitRequested;
+                                    var unitsToRequest = unitRequested;
 
 
                                     // Units asked of the feature are capped at what the server
@@ -337,15 +337,15 @@ namespace Bravilio.Licensing
                                         (uint) (feature_info.num_licenses - feature_info.lic_from_free_pool -
                                                 feature_info.lic_from_resv);
 
-                                    if (tokensinloadbalancer < _UnitsToRequest)
-                                        _UnitsToRequest = tokensinloadbalancer;
+                                    if (tokensinloadbalancer < unitsToRequest)
+                                        unitsToRequest = tokensinloadbalancer;
 
 
 
                                     // The amount is passed by reference, so after the call
-                                    // _UnitsToRequest holds what was actually granted, and that
+                                    // unitsToRequest holds what was actually granted, and that
                                     // amount is counted.
-                                    retVal = SLMAPICALLS.LSRequest(count, usageInfo, feature, pool, ref _UnitsToRequest,
+                                    retVal = SLMAPICALLS.LSRequest(licenseSystem, usageInfo, feature, pool, ref unitsToRequest,
                                         comment, ref _lschallenge, ref licenseHandle);
 
                                     if (retVal != 0)
@@ -355,7 +355,7 @@ namespace Bravilio.Licensing
                                     }
 
 
-                                    var acquiredTokenTemp = _UnitsToRequest;
+                                    var acquiredTokenTemp = unitsToRequest;
 
                                     //Enough Units are avaliable
                                     acquiredTokens += acquiredTokenTemp;
@@ -374,15 +374,15 @@ namespace Bravilio.Licensing
                                     var belMilleconds2 = (time2 * 1000);
                                     SLMAPICALLS.VLSdisableAutoTimer(licenseHandle, 0);
 
-                                    var objLsTimerOverrids = new Updater(licenseHandle, _UnitsToRequest,
+                                    var featureUpdater = new Updater(licenseHandle, unitsToRequest,
                                         _lschallenge);
-                                    TimerCallback licenseTimerDelg =
-                                        new TimerCallback(objLsTimerOverrids.CallUpdate);
+                                    TimerCallback featureTimerCallback =
+                                        new TimerCallback(featureUpdater.CallUpdate);
                                     // Same renewal scheme as for bucket tokens. Each granted
                                     // handle gets its own timer, keyed by that handle.
-                                    var licenseTimr = new Timer(licenseTimerDelg, licenseHandle.ToString(),
+                                    var featureTimer = new Timer(featureTimerCallback, licenseHandle.ToString(),
                                         belMilleconds2, belMilleconds2);
-                                    _licenseUpdateTimer.Add(licenseHandle, licenseTimr);
+                                    _licenseUpdateTimer.Add(licenseHandle, featureTimer);
 
 
                                     // Stops scanning pools once the total requested is reached.
