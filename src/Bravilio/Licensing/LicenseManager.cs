@@ -83,7 +83,7 @@ namespace Bravilio.Licensing
             try
             {
                 // A null or empty name ends the call before the license library is initialized.
-                if (licenseName == null || string.IsNullOrEmpty(licenseName))
+                if (string.IsNullOrEmpty(licenseName))
                 {
                     ErrorMsg = "License Name cannot be empty.";
                     return;
@@ -138,8 +138,7 @@ namespace Bravilio.Licensing
                     return;
                 }
 
-                List<string> serverlists = new List<string>();
-                serverlists = serverlist.Split(',').ToList();
+                var serverlists = serverlist.Split(',').ToList();
 
                 // Servers are tried in list order until the request is met. A server that cannot
                 // be contacted is skipped silently.
@@ -191,7 +190,6 @@ namespace Bravilio.Licensing
                                     }
 
 
-                                    string feature = licenseName;
                                     var licenseSystem = "";
                                     var usageInfo = "SLM - Belnelia";
                                     var pool = item;
@@ -289,8 +287,8 @@ namespace Bravilio.Licensing
 
                                         // Check out from bucket
 
-                                        var retVallsbucket = SLMAPICALLS.LSRequest(licenseSystem, usageInfo, "SLM_Pool", pool,
-                                            ref tokencheckout, comment, ref _lschallenge, ref licenseHandle);
+                                        var retVallsbucket = SLMAPICALLS.LSRequest(licenseSystem, usageInfo, "SLM_Pool",
+                                            pool, ref tokencheckout, comment, ref _lschallenge, ref licenseHandle);
                                         if (retVallsbucket != 0)
                                         {
                                             ErrorMsg = ErrorMsg + "Cound not check out tokens from bucket: " +
@@ -345,8 +343,8 @@ namespace Bravilio.Licensing
                                     // The amount is passed by reference, so after the call
                                     // unitsToRequest holds what was actually granted, and that
                                     // amount is counted.
-                                    retVal = SLMAPICALLS.LSRequest(licenseSystem, usageInfo, feature, pool, ref unitsToRequest,
-                                        comment, ref _lschallenge, ref licenseHandle);
+                                    retVal = SLMAPICALLS.LSRequest(licenseSystem, usageInfo, licenseName, pool,
+                                        ref unitsToRequest, comment, ref _lschallenge, ref licenseHandle);
 
                                     if (retVal != 0)
                                     {
@@ -355,10 +353,8 @@ namespace Bravilio.Licensing
                                     }
 
 
-                                    var acquiredTokenTemp = unitsToRequest;
-
                                     //Enough Units are avaliable
-                                    acquiredTokens += acquiredTokenTemp;
+                                    acquiredTokens += unitsToRequest;
                                     // Reports the running total across all servers and pools, not
                                     // only this grant.
                                     availableUnits = acquiredTokens;
@@ -433,8 +429,7 @@ namespace Bravilio.Licensing
                 {
                     foreach (var handle in _internalLicenseHandles[licenseHandle])
                     {
-                        var relRet = 0;
-                        relRet = SLMAPICALLS.LSRelease(handle, count, comment);
+                        var relRet = SLMAPICALLS.LSRelease(handle, count, comment);
                         if (relRet != 0)
                         {
                             error = errorMsgs.GetErrorMessage(relRet);
@@ -452,8 +447,7 @@ namespace Bravilio.Licensing
                 }
                 else
                 {
-                    var retVal = 0;
-                    retVal = SLMAPICALLS.LSRelease(licenseHandle, count, comment);
+                    var retVal = SLMAPICALLS.LSRelease(licenseHandle, count, comment);
                     if (retVal != 0)
                     {
                         error = errorMsgs.GetErrorMessage(retVal);

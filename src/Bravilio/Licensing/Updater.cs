@@ -43,7 +43,7 @@ namespace Bravilio.Licensing
         public void CallUpdate(object data)
         {
             var lsreturnhandle = 0;
-            var ret = SLMAPICALLS.LSUpdate(lshandle, unitsReqd, ref lsreturnhandle, "", ref lschallenge);
+            SLMAPICALLS.LSUpdate(lshandle, unitsReqd, ref lsreturnhandle, "", ref lschallenge);
         }
     }
 }
