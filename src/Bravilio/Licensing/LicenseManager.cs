@@ -159,7 +159,7 @@ namespace Bravilio.Licensing
                             var defaultpool = "Default";
                             var version = "";
                             var poolList = new List<string>();
-                            // Step 2: Collect list of pools in the license server
+                            // Collect list of pools in the license server
                             var RecdBuf = new StringBuilder(300);
                             var NonRecdBuf = new StringBuilder(300);
                             // Asks for the pool names, using a 300-character buffer. An empty
